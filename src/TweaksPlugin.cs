@@ -55,7 +55,7 @@ namespace GraveyardOrbit.Tweaks
         {
             // Removes only patches registered under PluginGuid. It does nothing if Awake never
             // created the instance.
-            try { _harmony?.UnpatchSelf(); } catch { }
+            try { _harmony?.UnpatchAll(PluginGuid); } catch { }
         }
     }
 
@@ -106,17 +106,17 @@ namespace GraveyardOrbit.Tweaks
     internal static class SorterColors
     {
         /// <summary>Value stored when the sorter has no secondary colour.</summary>
-        private const int NoSecondary = 7;
+        private const byte NoSecondary = 7;
 
-        /// <summary>The sorter's second lane colour, or <see cref="ColourRules.Colour.None"/>.
+        /// <summary>The sorter's second lane colour, or <see cref="ColourRules.Colour.Blank"/>.
         /// It is stored in <c>Machine.lucky</c> (1 … 5; anything else means unset).</summary>
         internal static ColourRules.Colour Secondary(Machine m)
         {
-            // Only sorters read lucky as a colour, so any other machine kind reports None whatever
+            // Only sorters read lucky as a colour, so any other machine kind reports Blank whatever
             // lucky holds.
-            if (m == null || m.kind != MachineKind.Sorter) return ColourRules.Colour.None;
+            if (m == null || m.kind != MachineKind.SorterCutter) return ColourRules.Colour.Blank;
             int v = m.lucky;
-            return v >= 1 && v <= 5 ? (ColourRules.Colour)v : ColourRules.Colour.None;
+            return v >= 1 && v <= 5 ? (ColourRules.Colour)v : ColourRules.Colour.Blank;
         }
 
         internal static void SetSecondary(Machine m, ColourRules.Colour c)
