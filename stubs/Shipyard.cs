@@ -279,9 +279,11 @@ namespace GraveyardOrbit.UI
             _cardUid = -1;
         }
 
+        private static AccretionShip.PlacedPart PartOf(int? uid) => GameState.I?.Ship?.placed.Find(x => x.uid == uid);
+
         private void RefreshPartCardForWallet()
         {
-            AccretionShip.PlacedPart p = GameState.I?.Ship?.placed.Find(x => x.uid == _cardUid);
+            AccretionShip.PlacedPart p = PartOf(_cardUid);
             if (p != null) ShowPartCard(p);
         }
 
@@ -296,7 +298,7 @@ namespace GraveyardOrbit.UI
         /// <summary>Selects the pressed ship part and shows its card.</summary>
         public void ClickAction()
         {
-            AccretionShip.PlacedPart p = GameState.I?.Ship?.placed.Find(x => x.uid == _down?.uid);
+            AccretionShip.PlacedPart p = PartOf(_down?.uid);
             if (_down?.kind != "ship" || p == null) return;
             SelectPartsForUpgrades(new[] { p.uid });
             ShowPartCard(p);
@@ -316,7 +318,7 @@ namespace GraveyardOrbit.UI
             bool any = false;
             foreach (int uid in uids)
             {
-                AccretionShip.PlacedPart p = GameState.I?.Ship?.placed.Find(x => x.uid == uid);
+                AccretionShip.PlacedPart p = PartOf(uid);
                 if (p != null && PartLevels.Buy(GameState.I, p)) any = true;
             }
             if (any) Bought();
