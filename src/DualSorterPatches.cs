@@ -90,8 +90,8 @@ namespace GraveyardOrbit.Tweaks
                 // A stock match stays a match; Blank never matches through the secondary, because
                 // Blank marks an empty secondary.
                 if (__result || c == ColourRules.Colour.Blank) return;
-                var so = __instance.SorterOn(lane);
-                if (so != null && SorterColors.Secondary(so) == c) __result = true;
+                var sorter = __instance.SorterOn(lane);
+                if (sorter != null && SorterColors.Secondary(sorter) == c) __result = true;
             }
         }
 
@@ -105,10 +105,10 @@ namespace GraveyardOrbit.Tweaks
                 var s = SorterColors.Secondary(m);
                 if (s == ColourRules.Colour.Blank) return;
                 // A sorter with only a secondary shows its primary as ANY.
-                var pp = m.colour == ColourRules.Colour.Blank ? Loc.T("station.refinery.color_any", "ANY") : RefineryPalette.Name(m.colour);
+                var primary = m.colour == ColourRules.Colour.Blank ? Loc.T("station.refinery.color_any", "ANY") : RefineryPalette.Name(m.colour);
                 __result = Loc.F("station.refinery.machine_sorter_dual", "{primary}+{secondary}\nSORTER", new (string Name, object Value)[]
                 {
-                    new("primary", pp),
+                    new("primary", primary),
                     new("secondary", RefineryPalette.Name(s)),
                 });
             }

@@ -43,7 +43,7 @@ namespace GraveyardOrbit.Tweaks
                     frame.Behind(btn);
                     // Highlight on or off; entering highlights only while the button is enabled,
                     // and leaving always removes it.
-                    System.Action<bool> blend = on =>
+                    System.Action<bool> highlight = on =>
                     {
                         frame.Stroke = on ? 4f : 2f;
                         frame.StrokeColor = on ? Color.Lerp(MetaUi.OrangeLt, Color.white, .45f) : MetaUi.Fade(MetaUi.Orange, .55f);
@@ -58,9 +58,9 @@ namespace GraveyardOrbit.Tweaks
                     btn.clicked += go;
                     // Pad navigation runs the same action as a mouse click and uses the same
                     // enabled check for highlighting.
-                    PadNav.Register(btn, go, () => { if (btn.enabledSelf) blend(true); }, () => blend(false), null, null, null, null, null, () => new[] { Loc.T("station.shipyard.buy_all", "BUY ALL"), null, null, PadNav.ExitWord });
-                    btn.RegisterCallback<PointerEnterEvent>(_ => { if (btn.enabledSelf) blend(true); });
-                    btn.RegisterCallback<PointerLeaveEvent>(_ => blend(false));
+                    PadNav.Register(btn, go, () => { if (btn.enabledSelf) highlight(true); }, () => highlight(false), null, null, null, null, null, () => new[] { Loc.T("station.shipyard.buy_all", "BUY ALL"), null, null, PadNav.ExitWord });
+                    btn.RegisterCallback<PointerEnterEvent>(_ => { if (btn.enabledSelf) highlight(true); });
+                    btn.RegisterCallback<PointerLeaveEvent>(_ => highlight(false));
                     host.Add(btn);
 
                     // The host goes just above the header, else above the scroll, else at the end

@@ -421,10 +421,10 @@ namespace GraveyardOrbit.Tweaks
             // blocks.
             if (reason != Loc.T("data.parts.level_no_fit", "Does not fit"))
             {
-                int starve = PartTiers.EnergyStepOfNext(p);
+                int energyStep = PartTiers.EnergyStepOfNext(p);
                 // Used 8, cap 10, next step 3: 8 + 3 = 11 > 10, so the part counts as
                 // energy-blocked. A step of 0 never counts.
-                energyBlocked = starve > 0 && ship.EnergyUsed + starve > ship.EnergyCap;
+                energyBlocked = energyStep > 0 && ship.EnergyUsed + energyStep > ship.EnergyCap;
             }
             return false;
         }
