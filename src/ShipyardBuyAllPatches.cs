@@ -43,7 +43,7 @@ namespace GraveyardOrbit.Tweaks
                     frame.Behind(btn);
                     // Highlight on or off; entering highlights only while the button is enabled,
                     // and leaving always removes it.
-                    System.Action<bool> highlight = on =>
+                    Action<bool> highlight = on =>
                     {
                         frame.Stroke = on ? 4f : 2f;
                         frame.StrokeColor = on ? Color.Lerp(MetaUi.OrangeLt, Color.white, .45f) : MetaUi.Fade(MetaUi.Orange, .55f);
@@ -54,7 +54,7 @@ namespace GraveyardOrbit.Tweaks
                     var lbl = MetaUi.Text(Loc.T("station.shipyard.buy_all", "BUY ALL"), MetaUi.Face.Jost, 24f, MetaUi.Ink, 1.5f);
                     lbl.style.flexGrow = 1;
                     btn.Add(lbl);
-                    System.Action go = () => ShipyardBuyAll.Run(__instance);
+                    Action go = () => ShipyardBuyAll.Run(__instance);
                     btn.clicked += go;
                     // Pad navigation runs the same action as a mouse click and uses the same
                     // enabled check for highlighting.

@@ -30,7 +30,7 @@ namespace GraveyardOrbit.Tweaks
                     var row = card.rows[0];
                     if (row?.root == null || row.root.style.display == DisplayStyle.None) return;
                     // The hint is appended to the row's sub-line only when the row is visible.
-                    var sub = row.sub; sub.text = sub.text + " · " + ShipyardShiftBuy.Hint;
+                    row.sub.text += " · " + ShipyardShiftBuy.Hint;
                 }
                 catch { /* cosmetic; never break the card */ }
             }

@@ -66,10 +66,10 @@ namespace GraveyardOrbit.Tweaks
         private static DronePrice Half(DronePrice p)
         {
             // Money is half the price, never below $1; green / shard rungs are unchanged.
-            int money = (int)System.Math.Round(p.Money * 0.5, MidpointRounding.AwayFromZero);
+            int money = (int)Math.Round(p.Money * 0.5, MidpointRounding.AwayFromZero);
             // Midpoint rounds away from zero: $5 gives 2.5, which becomes $3. $1 gives 0.5, which
             // becomes 1. A result of 0 is raised to $1.
-            return new DronePrice(System.Math.Max(1, money), p.Green, p.ShardKey, p.Shards);
+            return new DronePrice(Math.Max(1, money), p.Green, p.ShardKey, p.Shards);
         }
 
         [HarmonyPatch(typeof(DroneEconomy), "BuyPriceAt")]
@@ -331,8 +331,7 @@ namespace GraveyardOrbit.Tweaks
                 if (c.cost <= gs.Money && IsLegal(c.part, gs, ship, out _)) return true;
             foreach (Candidate c in DriveCandidates(ship))
                 if (c.cost <= gs.Money && PartLevels.CanBuy(gs, c.part)) return true;
-            List<Candidate> reactors = ReactorCandidates(gs, ship);
-            return reactors.Count > 0;   // maxed and unbuyable reactors are excluded before this
+            return ReactorCandidates(gs, ship).Count > 0;   // maxed and unbuyable reactors are excluded before this
         }
 
         /// <summary>Buys everything affordable; refreshes the screen if anything was bought,
